@@ -325,7 +325,7 @@ namespace Dazzle.Model {
         /// <summary>
         /// Nullable, so null means no prompt mode was given for this resource.
         /// </summary>
-        CitrixOnlinePromptMode? CitrixOnlinePromptMode {
+        ObrotroOnlinePromptMode? ObrotroOnlinePromptMode {
             get;
         }
 

@@ -1,8 +1,8 @@
 namespace Dazzle.Model.Authentication {
     using System;
 
-    using Citrix;
-    using Citrix.DeliveryServices.Clients.AuthManager;
+    using Obrotro;
+    using Obrotro.DeliveryServices.Clients.AuthManager;
 
     /// <summary>
     /// Owns the AuthManager session; dispose when finished to release it.

@@ -2,8 +2,8 @@ namespace Dazzle.Model.Authentication {
     using System;
     using System.Collections.Generic;
 
-    using Citrix;
-    using Citrix.DeliveryServices.Clients.AuthManager;
+    using Obrotro;
+    using Obrotro.DeliveryServices.Clients.AuthManager;
 
     /// <summary>
     /// One context per request; AuthManager keeps no per-request state, so callers must drive the

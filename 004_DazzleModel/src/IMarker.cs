@@ -1,0 +1,7 @@
+namespace Dazzle.Model {
+    /// <summary>
+    /// Marker the view model sets on a resource.
+    /// </summary>
+    public interface IMarker {
+    }
+}
