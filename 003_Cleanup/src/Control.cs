@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Security.Principal;
 using System.Windows;
 using Microsoft.Win32;
-using Obrotro.InstallerLib;
 using Dazzle;
 using Dazzle.Logger;
 

@@ -230,7 +230,7 @@ namespace Cleanup
                         {
                             // Apart from the ID and registry path, every value passed here is a
                             // fixed placeholder, so the uninstall is driven only by those two.
-                            InstallAPI.Uninstall(new Dazzle.ResourceProvider.LocalResource(null, allprogsrid[i], Dazzle.Model.SubscriptionState.Subscribed, "name", "desc",null,null, allprogsreg[i],null,false,false,null,null,null,false,null,0d));
+                            InstallAPI.Uninstall(new Dazzle.ResourceProvider.LocalResource(null, allprogsrid[i], Dazzle.Model.TestSubscriptionState.Subscribed, "name", "desc",null,null, allprogsreg[i],null,false,false,null,null,null,false,null,0d));
                         }
                         catch(Exception ex)
                         {

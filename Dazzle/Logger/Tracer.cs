@@ -1,0 +1,102 @@
+using System;
+using System.IO;
+
+namespace Dazzle.Logger
+{
+    public enum TraceKind
+    {
+        Verbose,
+        Info,
+        Warning,
+        Error
+    }
+
+    /// <summary>
+    /// Writes trace lines (time, category, kind, text) to the user's trace file. Tracing never
+    /// throws: a line that can't be written is dropped.
+    /// </summary>
+    public sealed class Tracer
+    {
+        public static readonly Tracer CleanUp = new Tracer("CleanUp");
+        public static readonly Tracer ConnectionLeasing = new Tracer("ConnectionLeasing");
+
+        /// <summary>
+        /// %LOCALAPPDATA%\Obrotro\Dazzle\Logs\Trace.log
+        /// </summary>
+        public static readonly string TraceFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                                                               "Obrotro", "Dazzle", "Logs", "Trace.log");
+
+        private static readonly object WriteLock = new object();
+
+        private readonly string category;
+
+        private Tracer(string category)
+        {
+            this.category = category;
+        }
+
+        public void Trace(string format, params object[] args) => Write(TraceKind.Info, Format(format, args));
+
+        public void Trace(TraceKind kind, string format, params object[] args) => Write(kind, Format(format, args));
+
+        public void Error(string format, params object[] args) => Write(TraceKind.Error, Format(format, args));
+
+        public void Error(Exception e, string format, params object[] args) => Write(TraceKind.Error, Format(format, args) + " - " + e);
+
+        /// <summary>
+        /// Traces the start of a block now and its end when the result is disposed.
+        /// </summary>
+        public IDisposable Block(string format, params object[] args)
+        {
+            string text = Format(format, args);
+            Write(TraceKind.Info, "Begin " + text);
+            return new BlockEnd(() => Write(TraceKind.Info, "End " + text));
+        }
+
+        /// <summary>
+        /// Text without arguments is taken as it stands, so braces in it need no escaping.
+        /// </summary>
+        private static string Format(string format, object[] args)
+        {
+            try
+            {
+                return args == null || args.Length == 0 ? format : string.Format(format, args);
+            }
+            catch (FormatException)
+            {
+                return format;
+            }
+        }
+
+        private void Write(TraceKind kind, string text)
+        {
+            try
+            {
+                lock (WriteLock)
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(TraceFile));
+                    File.AppendAllText(TraceFile, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{category}] {kind}: {text}{Environment.NewLine}");
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private sealed class BlockEnd : IDisposable
+        {
+            private Action end;
+
+            public BlockEnd(Action end)
+            {
+                this.end = end;
+            }
+
+            public void Dispose()
+            {
+                end?.Invoke();
+                end = null;
+            }
+        }
+    }
+}
