@@ -37,5 +37,45 @@ namespace Dazzle
         public static bool ConnectionLeasingEnabled { get; set; } = true;
 
         public static bool ConfigMgrSupportEnabled { get; set; } = true;
+
+        public static string Locale { get; set; } = System.Globalization.CultureInfo.CurrentUICulture.Name;
+
+        public static bool IsHttpAllowed { get; set; }
+
+        public static bool DebugMode { get; set; }
+
+        public static bool CustomPortalEnabled { get; set; }
+
+        public static bool AppConfigStagingEnabled { get; set; }
+
+        public static bool GlobalAppConfigEnabled { get; set; } = true;
+
+        public static bool AllowAddStore { get; set; } = true;
+
+        public static bool AccountMigrationEnabled { get; set; } = true;
+
+        public static bool AuthmanLiteSupported { get; set; } = true;
+
+        public static bool StoreAuthenticationTokens { get; set; } = true;
+
+        public static bool ConfigAccountFromSelfService { get; set; } = true;
+
+        /// <summary>
+        /// Token lifetimes handed to the sign-in module; empty leaves the module's own.
+        /// </summary>
+        public static string AMLPrimaryTokenValidity { get; set; } = string.Empty;
+
+        public static string AMLSecondaryTokenValidity { get; set; } = string.Empty;
+
+        public static bool LongLivedTokenSupport { get; set; }
+
+        public static string Platform { get; set; } = "Windows";
+
+        public static string AuthDialogDescription { get; set; } = string.Empty;
+
+        /// <summary>
+        /// A brand name set by the administrator; empty for the default branding.
+        /// </summary>
+        public static string BrandName { get; set; } = string.Empty;
     }
 }

@@ -7,6 +7,7 @@ namespace Dazzle.Model {
         None, 
         Legacy, 
         Web,
-        AppConfigDummyStore  // dummy storeurl we add to satisfy App-V client binding requirement
+        AppConfigDummyStore,  // dummy storeurl we add to satisfy App-V client binding requirement
+        Store_SF
     }
 }

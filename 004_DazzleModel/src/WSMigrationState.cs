@@ -5,6 +5,7 @@ namespace Dazzle.Model {
     public enum WSMigrationState {
         None = 0,
         InProgress = 1,
-        Complete =2
+        Complete =2,
+        ClearCache = 3
     }
 }

@@ -19,6 +19,12 @@ namespace Dazzle.Logger
     {
         public static readonly Tracer CleanUp = new Tracer("CleanUp");
         public static readonly Tracer ConnectionLeasing = new Tracer("ConnectionLeasing");
+        public static readonly Tracer AccountConfig = new Tracer("AccountConfig");
+        public static readonly Tracer AccountConfigJS = new Tracer("AccountConfigJS");
+        public static readonly Tracer AccountMigration = new Tracer("AccountMigration");
+        public static readonly Tracer Web = new Tracer("Web");
+        public static readonly Tracer AML = new Tracer("AML");
+        public static readonly Tracer AMLJS = new Tracer("AMLJS");
 
         /// <summary>
         /// %LOCALAPPDATA%\Obrotro\Dazzle\Logs\Trace.log

@@ -158,9 +158,7 @@ namespace AccountConfig
             }
             catch (Exception ex)
             {
-                // The message is written as a template, so the actual script name goes into the
-                // log only if the tracer fills in the placeholder.
-                Tracer.Web.Error(ex, "Error calling web script Script Name: {name}");
+                Tracer.Web.Error(ex, $"Error calling web script Script Name: {name}");
             }
         }
 
@@ -269,7 +267,7 @@ namespace AccountConfig
             try
             {
                 AccountConfigTraceModule res = JsonConvert.DeserializeObject<AccountConfigTraceModule>(traceInfo);
-                TraceKind traceLevel = TraceKind.info;
+                TraceKind traceLevel = TraceKind.Info;
                 // An unknown or missing level fails to parse and the message is logged at info.
                 Enum.TryParse<TraceKind>(res.Tracelevel, out traceLevel);
 

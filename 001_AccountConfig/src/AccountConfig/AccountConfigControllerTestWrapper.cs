@@ -1,5 +1,6 @@
 using Analytics;
 using CWAConfigManager;
+using Dazzle.BaseClassLibrary;
 using Dazzle.BaseClassLibrary.AppReceiverWrapper;
 using Dazzle.BaseClassLibrary.Analytics;
 using Dazzle.BaseClassLibrary.Win32;

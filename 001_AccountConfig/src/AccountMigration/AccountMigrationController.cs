@@ -53,7 +53,7 @@ namespace AccountMigration {
 		/// <returns></returns>
 		public bool IsWSMigrationRequired(IProvider p, string url) {
 			// Host comparison ignores case. new Uri throws when ConfigURL is not an absolute URI.
-			if (string.Compare(new Uri(p.ConfigURL).Host, url, true) == 0 && p.WSMigrationStatus == WSMigrationState.NotStarted) {
+			if (string.Compare(new Uri(p.ConfigURL).Host, url, true) == 0 && p.WSMigrationStatus == WSMigrationState.None) {
 				return true;
 			} else {
 				return false;
@@ -214,7 +214,7 @@ namespace AccountMigration {
 			addAccountRequestId = response;
 
 			// Marked in progress before the result arrives. AddAccountWithoutUiComplete puts it
-			// back to NotStarted if the add fails.
+			// back to None (not started) if the add fails.
 			sfAccount.WSMigrationStatus = WSMigrationState.InProgress;
 			sfAccount.WSMigrationUrl = newWSUrl;
 			hostIndexControl.CurrentView = View.AccountConfig;
@@ -238,7 +238,7 @@ namespace AccountMigration {
 					Tracer.AccountMigration.Trace("New WS Addition was successful");
 				} else {
 					Tracer.AccountMigration.Trace("New WS Addition was NOT successful");
-					sfAccount.WSMigrationStatus = WSMigrationState.NotStarted;
+					sfAccount.WSMigrationStatus = WSMigrationState.None;
 					sfAccount.WSMigrationUrl = string.Empty;
 				}
 				GAEvents.SendAccountMigrationStatus(analytics, status.isSuccess, sfAccount.ConfigURL);

@@ -1,0 +1,9 @@
+using System;
+
+namespace Dazzle.Browsers
+{
+    public class CtxLoadingStateChangedEventArgs : EventArgs
+    {
+        public bool IsLoading { get; set; }
+    }
+}
