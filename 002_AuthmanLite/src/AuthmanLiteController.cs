@@ -1,5 +1,3 @@
-using CefSharp;
-using CefSharp.Handler;
 using Dazzle;
 using Dazzle.BaseClassLibrary;
 using Dazzle.BaseClassLibrary.Utility;
@@ -311,7 +309,7 @@ namespace AuthmanLite
             ClearFlagAndEventHandler();
             // After logoff the add-account view is shown only when account setup comes from
             // self-service and the current provider is not all accounts; otherwise the store view.
-            hostIndexControl.CurrentView = (action == LoginPageAction.LoggedOut) && !isCurrentProviderAllAccounts && Config.ConfigAccountFromSelfService ? View.AddAccounts : View.Store;
+            hostIndexControl.CurrentView = (action == LoginPageAction.LoggedOut) && !isCurrentProviderAllAccounts && Config.ConfigAccountFromSelfService ? View.AddAccount : View.Store;
             // Loading blank unloads the login page so nothing left over appears next time.
             this.AuthmanliteLoginView.LoadURL("about:blank");
             hostIndexControl.WindowVisibilityState = StoredHostWindowVisibilityState;

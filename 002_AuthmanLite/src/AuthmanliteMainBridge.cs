@@ -250,9 +250,7 @@ namespace AuthmanLite
             }
             catch (Exception e)
             {
-                // Not an interpolated string, so the literal text {name} is logged rather than the
-                // script name.
-                Tracer.Web.Error(e, "Error calling web script Script Name: {name}");
+                Tracer.Web.Error(e, $"Error calling web script Script Name: {name}");
             }
         }
     }
