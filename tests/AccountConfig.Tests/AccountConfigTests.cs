@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -11,7 +10,7 @@ using System.Threading.Tasks;
 using AccountMigration;
 using Analytics;
 using Dazzle;
-using Dazzle.Browsers;
+using Dazzle.Tests;
 using Dazzle.Model;
 using Microsoft.Win32;
 using Moq;
@@ -50,16 +49,6 @@ namespace AccountConfig.Tests
             if (Directory.Exists(Root)) Directory.Delete(Root, true);
         }
 
-        private class Page : ICallsToJavascript
-        {
-            public readonly List<string> Calls = new List<string>();
-
-            public void invokeScriptAsync(string functionName, params object[] args)
-            {
-                lock (Calls) Calls.Add(functionName + "(" + string.Join("|", args) + ")");
-            }
-        }
-
         /// <summary>
         /// What AccountConfigController.AccountConfigReady raises once the page's module is ready.
         /// </summary>
@@ -83,7 +72,7 @@ namespace AccountConfig.Tests
         public void BridgeHandsThePageCallsToTheController()
         {
             var controller = new Mock<IAccountConfigController>();
-            var bridge = new AccountConfigBridge(controller.Object, new Page(), null);
+            var bridge = new AccountConfigBridge(controller.Object, new ScriptPage(), null);
 
             bridge.accountConfigReady();
             bridge.getAccounts("1");
@@ -109,7 +98,7 @@ namespace AccountConfig.Tests
         [Fact]
         public void BridgeQueuesScriptCallsUntilTheModuleIsReady()
         {
-            var page = new Page();
+            var page = new ScriptPage();
             var bridge = new AccountConfigBridge(null, page, null);
 
             bridge.switchView("accounts");
@@ -126,12 +115,9 @@ namespace AccountConfig.Tests
         public void FetchAnswersThePageWithTheResponseOrAnError()
         {
             AccountConfigController.IsAccountConfigReady = true;
-            var page = new Page();
+            var page = new ScriptPage();
             var bridge = new AccountConfigBridge(null, page, null);
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = ScriptPage.FreeLoopbackPort();
 
             using (var listener = new HttpListener())
             {
@@ -162,7 +148,7 @@ namespace AccountConfig.Tests
             Assert.NotNull(failure["payload"]["errorCode"]);
         }
 
-        private static JObject WaitForAnswer(Page page, string prefix)
+        private static JObject WaitForAnswer(ScriptPage page, string prefix)
         {
             for (int i = 0; i < 100; i++)
             {

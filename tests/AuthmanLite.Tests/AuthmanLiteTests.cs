@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 using Dazzle.BaseClassLibrary;
 using Dazzle.BaseClassLibrary.Utility;
-using Dazzle.Browsers;
+using Dazzle.Tests;
 using Moq;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -33,21 +32,11 @@ namespace AuthmanLite.Tests
         }
 
         private readonly Mock<IAuthmanLiteController> controller = new Mock<IAuthmanLiteController>();
-        private readonly Page page = new Page();
+        private readonly ScriptPage page = new ScriptPage();
 
         public void Dispose()
         {
             if (Directory.Exists(Root)) Directory.Delete(Root, true);
-        }
-
-        private class Page : ICallsToJavascript
-        {
-            public readonly List<string> Calls = new List<string>();
-
-            public void invokeScriptAsync(string functionName, params object[] args)
-            {
-                lock (Calls) Calls.Add(functionName + "(" + string.Join("|", args) + ")");
-            }
         }
 
         private AuthmanliteMainBridge MainBridge(ProtectionMode mode = ProtectionMode.Enabled)
@@ -164,10 +153,7 @@ namespace AuthmanLite.Tests
         public void FetchWithCallbackAnswersTheScript()
         {
             var bridge = MainBridge();
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = ScriptPage.FreeLoopbackPort();
             using (var listener = new HttpListener())
             {
                 listener.Prefixes.Add($"http://127.0.0.1:{port}/");
