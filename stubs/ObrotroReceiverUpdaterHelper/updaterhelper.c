@@ -112,12 +112,15 @@ int IsShowSFPolicyPopUp(void)
 }
 
 /* A machine-wide install is one whose HKLM install key holds an InstallFolder value; Mono keeps
- * HKLM in files under /etc/mono/registry, with the key names in lower case. */
+ * HKLM in files under $MONO_REGISTRY_PATH (/etc/mono/registry by default), with the key names in
+ * lower case. */
 int IsPreviousAdminInstall(void)
 {
-    char line[1024];
+    char path[4096], line[1024];
     int found = 0;
-    FILE *f = fopen("/etc/mono/registry/LocalMachine/software/obrotro/install/ica client/values.xml", "r");
+    const char *store = getenv("MONO_REGISTRY_PATH");
+    snprintf(path, sizeof path, "%s/LocalMachine/software/obrotro/install/ica client/values.xml", store ? store : "/etc/mono/registry");
+    FILE *f = fopen(path, "r");
     if (!f)
         return 0;
     while (!found && fgets(line, sizeof line, f))

@@ -16,8 +16,9 @@ namespace Cleanup.Tests
 {
     /// <summary>
     /// Runs Cleanup.exe as a user would, for a made-up user whose folders lie under a temporary
-    /// XDG_DATA_HOME and XDG_CONFIG_HOME (set before anything reads them). The registry keys made
-    /// here are removed at the end, with the folders.
+    /// XDG_DATA_HOME and XDG_CONFIG_HOME, on a made-up machine whose HKLM lies under a temporary
+    /// MONO_REGISTRY_PATH (set before anything reads them). The HKCU keys made here are removed at
+    /// the end, with the folders.
     /// </summary>
     public class CleanupTests : IDisposable
     {
@@ -29,10 +30,10 @@ namespace Cleanup.Tests
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "hklm"));
         }
 
         private readonly bool[] userHad = Trees.Select(HasKey(HKCU)).ToArray();
-        private readonly bool machineHad = HasKey(HKLM)(Trees[0]);
         private readonly string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
         private readonly string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 
@@ -40,9 +41,8 @@ namespace Cleanup.Tests
         {
             for (int i = 0; i < Trees.Length; i++)
                 if (!userHad[i]) HKCU.DeleteSubKeyTree(Trees[i], false);
-            if (!machineHad) HKLM.DeleteSubKeyTree(Trees[0], false);
-            foreach (var hive in new[] { HKCU, HKLM })
-                if (hive.OpenSubKey("Software")?.SubKeyCount == 0) hive.DeleteSubKey("Software", false);
+            HKLM.DeleteSubKeyTree(Trees[0], false);
+            if (HKCU.OpenSubKey("Software")?.SubKeyCount == 0) HKCU.DeleteSubKey("Software", false);
             if (Directory.Exists(Root)) Directory.Delete(Root, true);
         }
 
@@ -237,7 +237,7 @@ namespace Cleanup.Tests
         [Fact]
         public void PerMachineInstallIsToldByTheMachineKeys()
         {
-            if (!machineHad) Assert.False(Control.HasPerMachineInstallOrSettings());
+            Assert.False(Control.HasPerMachineInstallOrSettings());
             using (HKLM.CreateSubKey(@"Software\Obrotro\AuthManager")) { }
             Assert.True(Control.HasPerMachineInstallOrSettings());
         }

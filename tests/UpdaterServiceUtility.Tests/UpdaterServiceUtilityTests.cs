@@ -11,34 +11,45 @@ using Xunit;
 namespace UpdaterServiceUtility.Tests
 {
     /// <summary>
-    /// Runs against Mono's registry and the user's folders; removes what it made.
+    /// Runs for a made-up user and machine: HOME (where the native helper keeps its files) and
+    /// HKLM (MONO_REGISTRY_PATH) lie under a temporary folder, set before anything reads them. The
+    /// HKCU keys made here are removed at the end.
     /// </summary>
     public class UpdaterServiceUtilityTests : IDisposable
     {
         private const string MakerKey = @"SOFTWARE\Obrotro";
         private const string InstallKey = @"SOFTWARE\Obrotro\Install\ICA Client";
+        private static readonly string Root = Path.Combine(Path.GetTempPath(), "updater-tests-" + Guid.NewGuid());
         private static readonly string Home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-        private static readonly string HelperFolder = Path.Combine(Home, ".ObrotroReceiverUpdaterHelper");
+        private static readonly string HelperFolder = Path.Combine(Root, "home", ".ObrotroReceiverUpdaterHelper");
         private static readonly string BinariesRoot = Path.Combine(Home, "Obrotro");
 
-        private readonly bool hadMachineKey = Registry.LocalMachine.OpenSubKey(MakerKey) != null;
+        static UpdaterServiceUtilityTests()
+        {
+            Environment.SetEnvironmentVariable("HOME", Path.Combine(Root, "home"));
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "hklm"));
+        }
+
         private readonly bool hadUserKey = Registry.CurrentUser.OpenSubKey(MakerKey) != null;
-        private readonly bool hadHelperFolder = Directory.Exists(HelperFolder);
         private readonly bool hadBinariesRoot = Directory.Exists(BinariesRoot);
-        private readonly string temp = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        private readonly string temp = Path.Combine(Root, "folders");
         private readonly RegistryValues registry = new RegistryValues();
+
+        public UpdaterServiceUtilityTests()
+        {
+            Directory.CreateDirectory(Path.Combine(Root, "home"));
+        }
 
         public void Dispose()
         {
-            foreach (var (hive, had) in new[] { (Registry.LocalMachine, hadMachineKey), (Registry.CurrentUser, hadUserKey) })
+            Registry.LocalMachine.DeleteSubKeyTree(MakerKey, false);
+            if (!hadUserKey)
             {
-                if (had) continue;
-                hive.DeleteSubKeyTree(MakerKey, false);
-                if (hive.OpenSubKey("SOFTWARE")?.SubKeyCount == 0) hive.DeleteSubKey("SOFTWARE", false);
+                Registry.CurrentUser.DeleteSubKeyTree(MakerKey, false);
+                if (Registry.CurrentUser.OpenSubKey("SOFTWARE")?.SubKeyCount == 0) Registry.CurrentUser.DeleteSubKey("SOFTWARE", false);
             }
-            if (!hadHelperFolder && Directory.Exists(HelperFolder)) Directory.Delete(HelperFolder, true);
             if (!hadBinariesRoot && Directory.Exists(BinariesRoot)) Directory.Delete(BinariesRoot, true);
-            if (Directory.Exists(temp)) Directory.Delete(temp, true);
+            if (Directory.Exists(Root)) Directory.Delete(Root, true);
         }
 
         private string MakeInstallFolder(RegistryKey hive, string name)
@@ -145,25 +156,19 @@ namespace UpdaterServiceUtility.Tests
         {
             var helper = new UpdaterHelper();
             string state = Path.Combine(HelperFolder, "state");
-            string saved = File.Exists(state) ? File.ReadAllText(state) : null;
-            try
-            {
-                Assert.Equal(0u, helper.SetUpdaterCheckTimeAsCurrentTime());
-                File.AppendAllText(state, "AutoUpdateState=2\nShowSFPolicyPopUp=1\n");
-                Assert.Contains("LastUpdateCheckTime=", File.ReadAllText(state));
-                Assert.Equal(AUTOUPDATE_STATE.DISABLED, helper.GetAutoUpdateState(IntPtr.Zero));
-                Assert.True(helper.IsShowSFPolicyPopUp());
-                Assert.Equal(Environment.UserName == "root", helper.IsUserAdmin());
-                Assert.Equal(0u, helper.UpdaterCleanUp());
+            Assert.Equal(AUTOUPDATE_STATE.AUTO, helper.GetAutoUpdateState(IntPtr.Zero));
+            Assert.False(helper.IsShowSFPolicyPopUp());
 
-                string marker = "checked " + Guid.NewGuid();
-                helper.WriteUILog(marker);
-                Assert.Contains(marker, File.ReadAllText(Path.Combine(HelperFolder, "UIActivity.log")));
-            }
-            finally
-            {
-                if (saved != null) File.WriteAllText(state, saved);
-            }
+            Assert.Equal(0u, helper.SetUpdaterCheckTimeAsCurrentTime());
+            File.AppendAllText(state, "AutoUpdateState=2\nShowSFPolicyPopUp=1\n");
+            Assert.Contains("LastUpdateCheckTime=", File.ReadAllText(state));
+            Assert.Equal(AUTOUPDATE_STATE.DISABLED, helper.GetAutoUpdateState(IntPtr.Zero));
+            Assert.True(helper.IsShowSFPolicyPopUp());
+            Assert.Equal(Environment.UserName == "root", helper.IsUserAdmin());
+            Assert.Equal(0u, helper.UpdaterCleanUp());
+
+            helper.WriteUILog("checked ünïcode");
+            Assert.Contains("checked ünïcode", File.ReadAllText(Path.Combine(HelperFolder, "UIActivity.log")));
         }
 
         [Fact]
