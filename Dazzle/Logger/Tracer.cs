@@ -41,47 +41,35 @@ namespace Dazzle.Logger
             this.category = category;
         }
 
-        public void Trace(string format, params object[] args) => Write(TraceKind.Info, Format(format, args));
+        public void Trace(string format, params object[] args) => Write(TraceKind.Info, format, args);
 
-        public void Trace(TraceKind kind, string format, params object[] args) => Write(kind, Format(format, args));
+        public void Trace(TraceKind kind, string format, params object[] args) => Write(kind, format, args);
 
-        public void Error(string format, params object[] args) => Write(TraceKind.Error, Format(format, args));
+        public void Error(string format, params object[] args) => Write(TraceKind.Error, format, args);
 
-        public void Error(Exception e, string format, params object[] args) => Write(TraceKind.Error, Format(format, args) + " - " + e);
+        public void Error(Exception e, string format, params object[] args) => Write(TraceKind.Error, format, args, " - " + e);
 
         /// <summary>
         /// Traces the start of a block now and its end when the result is disposed.
         /// </summary>
         public IDisposable Block(string format, params object[] args)
         {
-            string text = Format(format, args);
-            Write(TraceKind.Info, "Begin " + text);
-            return new BlockEnd(() => Write(TraceKind.Info, "End " + text));
+            Write(TraceKind.Info, format, args, prefix: "Begin ");
+            return new BlockEnd(() => Write(TraceKind.Info, format, args, prefix: "End "));
         }
 
         /// <summary>
         /// Text without arguments is taken as it stands, so braces in it need no escaping.
         /// </summary>
-        private static string Format(string format, object[] args)
+        private void Write(TraceKind kind, string format, object[] args, string suffix = "", string prefix = "")
         {
             try
             {
-                return args == null || args.Length == 0 ? format : string.Format(format, args);
-            }
-            catch (FormatException)
-            {
-                return format;
-            }
-        }
-
-        private void Write(TraceKind kind, string text)
-        {
-            try
-            {
+                string text = args == null || args.Length == 0 ? format : string.Format(format, args);
                 lock (WriteLock)
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(TraceFile));
-                    File.AppendAllText(TraceFile, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{category}] {kind}: {text}{Environment.NewLine}");
+                    File.AppendAllText(TraceFile, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} [{category}] {kind}: {prefix}{text}{suffix}{Environment.NewLine}");
                 }
             }
             catch (Exception)
