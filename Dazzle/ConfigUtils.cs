@@ -76,21 +76,19 @@ namespace Dazzle
         /// </summary>
         public static PubCertValidationResultType VerifyCertificateChain(string certificate)
         {
-            X509Certificate2 cert;
             try
             {
                 string base64 = string.Concat(certificate.Split('\n').Select(l => l.Trim()).Where(l => !l.StartsWith("-----")));
-                cert = new X509Certificate2(Convert.FromBase64String(base64));
+                using (var chain = new X509Chain())
+                {
+                    chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                    // Mono reads an empty certificate without complaint; Build then throws.
+                    return chain.Build(new X509Certificate2(Convert.FromBase64String(base64))) ? PubCertValidationResultType.SUCCESSFUL : PubCertValidationResultType.CHAIN_NOT_TRUSTED;
+                }
             }
             catch (Exception)
             {
                 return PubCertValidationResultType.INVALID_CERTIFICATE;
-            }
-
-            using (var chain = new X509Chain())
-            {
-                chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
-                return chain.Build(cert) ? PubCertValidationResultType.SUCCESSFUL : PubCertValidationResultType.CHAIN_NOT_TRUSTED;
             }
         }
 

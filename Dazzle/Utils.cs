@@ -17,7 +17,8 @@ namespace Dazzle
 
         /// <summary>
         /// Expands %NAME% variables, the user's folder variables even where the environment lacks
-        /// them.
+        /// them. Backslashes become the system's separator, so the result compares equal to the
+        /// paths the file system hands back.
         /// </summary>
         public static string ExpandEnvironmentVariables(string text)
         {
@@ -26,7 +27,7 @@ namespace Dazzle
                 if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(name)))
                     text = Regex.Replace(text, "%" + name + "%", Environment.GetFolderPath(folder).Replace("$", "$$"), RegexOptions.IgnoreCase);
             }
-            return Environment.ExpandEnvironmentVariables(text);
+            return Environment.ExpandEnvironmentVariables(text).Replace('\\', System.IO.Path.DirectorySeparatorChar);
         }
 
         public static string GetAllUsersStartMenuDir() => Environment.GetFolderPath(Environment.SpecialFolder.CommonStartMenu);

@@ -348,9 +348,9 @@ namespace Cleanup
                             // Note we do not remove subdirectories of this tree in this instance as
                             // there might be a permissions issue in this directory
                             return;
-                        // The trailing backslash stops a sibling folder such as "Receiver2" from
+                        // The trailing separator stops a sibling folder such as "Receiver2" from
                         // matching "Receiver".
-                        if (ld.StartsWith(dir + "\\", StringComparison.OrdinalIgnoreCase))
+                        if (ld.StartsWith(dir + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                         {
                             Tracer.CleanUp.Trace("Leave sub directory {0}", ld);
                             leaveDir = true;

@@ -3,10 +3,13 @@ using System.IO;
 
 namespace Dazzle.Logger
 {
+    /// <summary>
+    /// Info is the default, so a level that fails to parse is traced at Info.
+    /// </summary>
     public enum TraceKind
     {
-        Verbose,
-        Info,
+        Verbose = -1,
+        Info = 0,
         Warning,
         Error
     }
@@ -44,6 +47,8 @@ namespace Dazzle.Logger
         public void Trace(string format, params object[] args) => Write(TraceKind.Info, format, args);
 
         public void Trace(TraceKind kind, string format, params object[] args) => Write(kind, format, args);
+
+        public void Trace(string text, Exception e) => Write(TraceKind.Info, text, null, " - " + e);
 
         public void Error(string format, params object[] args) => Write(TraceKind.Error, format, args);
 

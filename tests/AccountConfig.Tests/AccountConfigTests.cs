@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using AccountMigration;
 using Analytics;
 using Dazzle;
+using Dazzle.Logger;
 using Dazzle.Tests;
 using Dazzle.Model;
 using Microsoft.Win32;
@@ -93,6 +94,14 @@ namespace AccountConfig.Tests
             controller.Verify(c => c.PerformanceMeasure("AddAccountFlow_Started", "1000"));
             controller.Verify(c => c.AddNewWSAccount());
             controller.Verify(c => c.SkipWSMigration());
+        }
+
+        [Fact]
+        public void PageTraceWithoutALevelIsLoggedAtInfo()
+        {
+            var bridge = new AccountConfigBridge(new Mock<IAccountConfigController>().Object, new ScriptPage(), null);
+            bridge.writeTrace("{\"message\":\"no level\"}");
+            Assert.Contains("[AccountConfigJS] Info: no level", File.ReadAllText(Tracer.TraceFile));
         }
 
         [Fact]
@@ -289,6 +298,7 @@ namespace AccountConfig.Tests
             Assert.Equal(PubCertValidationResultType.SUCCESSFUL, ConfigUtils.VerifyCertificateChain(root));
             Assert.Equal(PubCertValidationResultType.CHAIN_NOT_TRUSTED, ConfigUtils.VerifyCertificateChain(UntrustedCertificate));
             Assert.Equal(PubCertValidationResultType.INVALID_CERTIFICATE, ConfigUtils.VerifyCertificateChain("not a certificate"));
+            Assert.Equal(PubCertValidationResultType.INVALID_CERTIFICATE, ConfigUtils.VerifyCertificateChain(""));
         }
 
         [Fact]

@@ -259,19 +259,20 @@ namespace Cleanup.Tests
         [Fact]
         public void SafeDeleteDirectoryLeavesNotedFolders()
         {
-            string top = Path.Combine(Root, "leave");
-            MakeFile(Path.Combine(top, "noted", "keep.txt"));
-            MakeFile(Path.Combine(top, "file.txt"));
-            FileUtils.NoteDirectoryToLeave(top + @"\noted");
+            // Noted as Control.cs notes them; the parent is given as Config gives its folders.
+            string top = Path.Combine(localAppData, "Leave");
+            string keep = MakeFile(Path.Combine(top, "Noted", "Deeper", "keep.txt"));
+            string sibling = MakeFile(Path.Combine(top, "Noted", "Deeper2", "x.txt"));
+            FileUtils.NoteDirectoryToLeave(@"%LOCALAPPDATA%\Leave\Noted\Deeper");
 
             // An exact match is left whole.
-            FileUtils.SafeDeleteDirectory(top + @"\noted");
-            Assert.True(File.Exists(Path.Combine(top, "noted", "keep.txt")));
+            FileUtils.SafeDeleteDirectory(@"%LOCALAPPDATA%\Leave\Noted\Deeper");
+            Assert.True(File.Exists(keep));
 
-            // A folder above a noted one stays, while its own files go.
+            // A folder above a noted one loses all but the noted folder, a look-alike sibling too.
             FileUtils.SafeDeleteDirectory(top);
-            Assert.True(Directory.Exists(top));
-            Assert.False(File.Exists(Path.Combine(top, "file.txt")));
+            Assert.True(File.Exists(keep));
+            Assert.False(File.Exists(sibling));
 
             string plain = Path.GetDirectoryName(MakeFile(Path.Combine(Root, "plain", "a", "b.txt")));
             FileUtils.SafeDeleteDirectory(Path.GetDirectoryName(plain));
