@@ -72,6 +72,11 @@ namespace Cleanup
                 {
                     KillProcessByName(processes2, pn);
                 }
+
+                foreach (Process p in processes)
+                {
+                    p.Dispose();
+                }
             }
             catch (Exception ex)
             {

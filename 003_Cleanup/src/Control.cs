@@ -202,17 +202,19 @@ namespace Cleanup
             var p = Assembly.GetEntryAssembly().Location;
             var psi = new ProcessStartInfo(p, args);
             psi.Verb = "runas";
-            var process  = new Process { EnableRaisingEvents = true, StartInfo = psi }; 
-            try
+            using (var process  = new Process { EnableRaisingEvents = true, StartInfo = psi })
             {
-                process.Start();
+                try
+                {
+                    process.Start();
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+                process.WaitForExit();
+                return true;
             }
-            catch (Exception)
-            {
-                return false;
-            }
-            process.WaitForExit();
-            return true;
         }
 
         /// <summary>

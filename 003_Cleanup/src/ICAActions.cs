@@ -31,16 +31,20 @@ namespace Cleanup
                         return;
                     }
 
-                    // Output is redirected but never read, so a child writing a lot could fill the
-                    // pipe before WaitForExit returns.
+                    // Output is redirected and read away as it comes, so a child writing a lot
+                    // never fills the pipe before WaitForExit returns.
                     ProcessStartInfo psi = new ProcessStartInfo(icaconf, "import --replace -f -all Configuration");
                     psi.CreateNoWindow = true;
                     psi.RedirectStandardOutput = true;
                     psi.RedirectStandardError = true;
                     psi.UseShellExecute = false;
 
-                    Process p = Process.Start(psi);
-                    p.WaitForExit();
+                    using (Process p = Process.Start(psi))
+                    {
+                        p.BeginOutputReadLine();
+                        p.BeginErrorReadLine();
+                        p.WaitForExit();
+                    }
                 });
             }
         }
@@ -84,31 +88,31 @@ namespace Cleanup
                 return program_file_dir;
             }
 
-            program_file_dir = Utils.ExpandEnvironmentVariables("C:\\%localappdata%\\Obrotro\\ICA Client\\icaconf.exe");
+            program_file_dir = Utils.ExpandEnvironmentVariables("%localappdata%\\Obrotro\\ICA Client\\icaconf.exe");
             if (File.Exists(program_file_dir))
             {
                 return program_file_dir;
             }
 
-            program_file_dir = Utils.ExpandEnvironmentVariables("C:\\%localappdata%\\Obrotro\\Program Files\\ICA Client\\icaconf.exe");
+            program_file_dir = Utils.ExpandEnvironmentVariables("%localappdata%\\Obrotro\\Program Files\\ICA Client\\icaconf.exe");
             if (File.Exists(program_file_dir))
             {
                 return program_file_dir;
             }
 
-            program_file_dir = Utils.ExpandEnvironmentVariables("C:\\%localappdata%\\Obrotro\\Program Files (x86)\\ICA Client\\icaconf.exe");
+            program_file_dir = Utils.ExpandEnvironmentVariables("%localappdata%\\Obrotro\\Program Files (x86)\\ICA Client\\icaconf.exe");
             if (File.Exists(program_file_dir))
             {
                 return program_file_dir;
             }
 
-            program_file_dir = Utils.ExpandEnvironmentVariables("C:\\%localappdata%\\Program Files\\Obrotro\\Receiver\\icaconf.exe");
+            program_file_dir = Utils.ExpandEnvironmentVariables("%localappdata%\\Program Files\\Obrotro\\Receiver\\icaconf.exe");
             if (File.Exists(program_file_dir))
             {
                 return program_file_dir;
             }
 
-            program_file_dir = Utils.ExpandEnvironmentVariables("C:\\%localappdata%\\Program Files (x86)\\Obrotro\\Receiver\\icaconf.exe");
+            program_file_dir = Utils.ExpandEnvironmentVariables("%localappdata%\\Program Files (x86)\\Obrotro\\Receiver\\icaconf.exe");
             return program_file_dir;
         }
     }

@@ -530,10 +530,22 @@ namespace Cleanup
                         continue;
                     }
 
-                    // A subkey that fails to open gives null; the recursive call then throws, and
-                    // that error is caught and logged there, so the walk continues with the next
-                    // subkey.
-                    CleanClasses(k.OpenSubKey(subkeyName, true));
+                    // A subkey that is gone (null) is skipped, one that fails to open is logged and
+                    // skipped, so the walk continues with the next subkey.
+                    try
+                    {
+                        using (RegistryKey subkey = k.OpenSubKey(subkeyName, true))
+                        {
+                            if (subkey != null)
+                            {
+                                CleanClasses(subkey);
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Tracer.CleanUp.Error(ex, "Cleaning registry " + k.Name + "\\" + subkeyName);
+                    }
                 }
 
                 foreach (string valuename in k.GetValueNames())

@@ -207,9 +207,15 @@ namespace Cleanup.Tests
         public void PerMachineAddsTheIcaConfImportAndAdminClearsTheLockdown()
         {
             SetValue(HKCU, @"Software\Obrotro\ICA Client", "Setting", "1");
+            // A per-user IcaConf that writes more than a pipe holds before it takes the import.
+            string imported = Path.Combine(Root, "imported");
+            string icaconf = MakeFile(Path.Combine(localAppData, "Obrotro", "ICA Client", "icaconf.exe"),
+                                      "#!/bin/sh\ntimeout 30 seq 100000 && echo \"$@\" > '" + imported + "'\n");
+            Process.Start("chmod", "+x '" + icaconf + "'").WaitForExit();
             string trace = RunCleanup("-incPerMachine -run icaconfig icaconf");
             Assert.False(HasKey(HKCU)(@"Software\Obrotro\ICA Client"));
             Assert.Contains("Call IcaConf to reset configuration (icaconf)", trace);
+            Assert.Equal("import --replace -f -all Configuration", File.ReadAllText(imported).Trim());
 
             Assert.DoesNotContain("(icaconf)", RunCleanup("-run icaconfig icaconf"));
 
