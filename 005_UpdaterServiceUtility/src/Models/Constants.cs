@@ -57,7 +57,7 @@ namespace UpdaterServiceUtility.Models {
         public const string ObrotroBaseFolderName = "Obrotro";
         public const string ActionKey = "action";
         public const string ShutdownCmd = "shutdown";
-        public const string RebootArguments = "/s /t 0";
+        public const string RebootArguments = "/r /t 0";
         public const string SelfServicePath = "SelfServicePlugin\\SelfService.exe";
         public const string SelfServiceArguments = "-showAppPicker";
         public const string ObrotroWorkspaceNotificationExe = "ObrotroWorkspaceNotification.exe";
