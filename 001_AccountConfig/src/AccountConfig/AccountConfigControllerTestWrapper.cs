@@ -248,11 +248,7 @@ namespace AccountConfig {
 				&& taskCompletionSources[AccountConfigController.TaskCompletionSourceKeys.CLOUDFLOW].Task.Result == "StartCloudStoreFlow") {
 				return;
 			} else {
-				// After a timeout or an unexpected result this throws only when the task holds an
-				// exception; otherwise the method returns quietly.
-				if (taskCompletionSources[AccountConfigController.TaskCompletionSourceKeys.CLOUDFLOW].Task.Exception != null) {
-					throw new Exception("StartCloudStoreFlow took too much time, hence aborted");
-				}
+				throw new Exception("StartCloudStoreFlow took too much time, hence aborted");
 			}
 		}
 		public void StartCustomPortalFlow(string id, string paramsJson) {
@@ -261,11 +257,7 @@ namespace AccountConfig {
 				&& taskCompletionSources[AccountConfigController.TaskCompletionSourceKeys.CUSTOMPORTAL].Task.Result == "StartCustomPortalFlow") {
 				return;
 			} else {
-				// Same rule as the cloud flow: a timeout with no task exception ends without
-				// error.
-				if (taskCompletionSources[AccountConfigController.TaskCompletionSourceKeys.CUSTOMPORTAL].Task.Exception != null) {
-					throw new Exception("StartCustomPortalFlow took too much time, hence aborted");
-				}
+				throw new Exception("StartCustomPortalFlow took too much time, hence aborted");
 			}
 		}
 		public void StartLegacyStoreFlow(string id, string paramsJson) {

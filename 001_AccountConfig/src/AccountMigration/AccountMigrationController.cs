@@ -208,7 +208,7 @@ namespace AccountMigration {
 		public void AddNewWSAccount() {
 			Tracer.AccountMigration.Trace(string.Format("Adding the account using configURL - {0}", newWSUrl));
 			// The handler is attached before the request is sent, so a completion raised straight
-			// away is not lost. It removes itself on the first completion.
+			// away is not lost. It removes itself on the completion of this request.
 			onAddAccountWithoutUiComplete += AddAccountWithoutUiComplete;
 			string response = controller.AddAccountWithoutUI(newWSUrl);
 			addAccountRequestId = response;
@@ -228,12 +228,12 @@ namespace AccountMigration {
 		/// <param name="sender">source of event</param>
 		/// <param name="e">Has request Id and status of Add Account operation</param>
 		private void AddAccountWithoutUiComplete(object sender, EventArgs e) {
-			onAddAccountWithoutUiComplete -= AddAccountWithoutUiComplete;
 			Tracer.AccountMigration.Trace("Status of Add account received");
 			AddAccountStatus status = (AddAccountStatus)e;
-			// A completion with another request id is ignored, but the handler has already removed
-			// itself, so the later matching completion is never handled.
+			// A completion with another request id is ignored, and the handler stays for the
+			// matching completion, on which it removes itself.
 			if (status.requestId == addAccountRequestId) {
+				onAddAccountWithoutUiComplete -= AddAccountWithoutUiComplete;
 				if (status.isSuccess) {
 					Tracer.AccountMigration.Trace("New WS Addition was successful");
 				} else {
