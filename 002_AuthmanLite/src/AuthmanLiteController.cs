@@ -264,6 +264,8 @@ namespace AuthmanLite
                 return;
             }
             referenceUri = refUri;
+            // Marked open at once, so a request made while the login page still loads is ignored too.
+            IsAMLWindowOpen = true;
             // Handlers are attached per show and removed in ClearFlagAndEventHandler, so each show
             // must be paired with a hide or close to avoid duplicate handlers.
             this.AuthmanliteLoginView.LoadingStateChanged += OnLoadingStateChanged;
