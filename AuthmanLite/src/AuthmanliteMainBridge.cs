@@ -59,16 +59,16 @@ namespace AuthmanLite
         /// </summary>
         public void SetResponse(string amlResponseReceived)
         {
-            string function_id_asstr = string.Empty;
-            AMLResponse amlResponseObj = ParseResponseFromAML(amlResponseReceived, ref function_id_asstr);
-            parent.SetResponse(function_id_asstr, amlResponseObj);
+            string requestId = string.Empty;
+            AMLResponse amlResponseObj = ParseResponseFromAML(amlResponseReceived, ref requestId);
+            parent.SetResponse(requestId, amlResponseObj);
         }
 
         public void SetResponseWithToken(string amlResponseReceived)
         {
-            string function_id_asstr = string.Empty;
-            AMLResponse amlResponseObj = ParseResponseFromAML(amlResponseReceived, ref function_id_asstr, true);
-            parent.SetResponse(function_id_asstr, amlResponseObj);
+            string requestId = string.Empty;
+            AMLResponse amlResponseObj = ParseResponseFromAML(amlResponseReceived, ref requestId, true);
+            parent.SetResponse(requestId, amlResponseObj);
         }
 
         public void SetLoggedOffComplete(string id)

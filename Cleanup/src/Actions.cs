@@ -55,22 +55,22 @@ namespace Cleanup
                 // case, are taken.
                 Process[] processes = Process.GetProcesses();
                 int sessionId = Process.GetCurrentProcess().SessionId;
-                IList<Process> processes2 = new List<Process>();
+                IList<Process> obrotroProcesses = new List<Process>();
                 string[] obrotroProcessNames = new string[] { "AuthManSvr", "SelfService", "SelfServicePlugin", "Receiver", "wfcrun32", "wfica32", "concentr", "PrefPanel", "nsload", "CDViewer", "Browser"};
                 foreach (Process p in processes)
                 {
                     if (p.SessionId == sessionId && obrotroProcessNames.Contains(p.ProcessName))
                     {
-                        processes2.Add(p);
+                        obrotroProcesses.Add(p);
                     }
                 }
 
                 // Receiver is killed first; the loop below includes it again, and processes that
                 // have already exited are skipped.
-                KillProcessByName(processes2, "Receiver"); // must kill the receier process before ssp one, to avoid showing stuff.
+                KillProcessByName(obrotroProcesses, "Receiver"); // must kill the receier process before ssp one, to avoid showing stuff.
                 foreach (string pn in obrotroProcessNames)
                 {
-                    KillProcessByName(processes2, pn);
+                    KillProcessByName(obrotroProcesses, pn);
                 }
 
                 foreach (Process p in processes)

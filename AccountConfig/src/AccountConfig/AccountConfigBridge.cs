@@ -339,9 +339,9 @@ namespace AccountConfig
             this.parent.ValidateConfigSettings(reqId, jsonParams);
         }
 
-        public void validatePublicCertChain(string reqId, string jsonParams)
+        public void validatePublicCertChain(string reqId, string certificate)
         {
-            this.parent.ValidatePublicCertChain(reqId, jsonParams);
+            this.parent.ValidatePublicCertChain(reqId, certificate);
         }
 
         public void onAddAccountWithoutUIComplete(string id, string response)

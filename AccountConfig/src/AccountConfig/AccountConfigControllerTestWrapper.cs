@@ -321,8 +321,8 @@ namespace AccountConfig {
 				throw new Exception("ValidateConfigSettings took too much time, hence aborted");
 			}
 		}
-		public void ValidatePublicCertChain(string reqId, string jsonParams) {
-			parentInstance.ValidatePublicCertChain(reqId, jsonParams);
+		public void ValidatePublicCertChain(string reqId, string certificate) {
+			parentInstance.ValidatePublicCertChain(reqId, certificate);
 			if (taskCompletionSources[AccountConfigController.TaskCompletionSourceKeys.VALIDATEPUBLICCERT].Task.Wait(TimeoutForTestExecution)
 				&& taskCompletionSources[AccountConfigController.TaskCompletionSourceKeys.VALIDATEPUBLICCERT].Task.Result == "ValidatePublicCertChain") {
 				return;

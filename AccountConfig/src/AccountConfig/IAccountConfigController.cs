@@ -67,7 +67,7 @@ namespace AccountConfig
 
         void AddSelectedAccount(string requestId, string ctxAccountId);
 
-        void ValidatePublicCertChain(string requestId, string ctxAccountId);
+        void ValidatePublicCertChain(string requestId, string certificate);
 
         void SetEmailDiscoveredStoreUrls(string storeUrlWithEmail);
 
