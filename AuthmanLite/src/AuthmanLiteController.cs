@@ -457,7 +457,7 @@ namespace AuthmanLite
         public Dictionary<string, string> GetAMLInitData()
         {
             // Values are passed as strings; the booleans become "True"/"False" through ToString.
-            var amlInitData = new Dictionary<string, string>
+            return new Dictionary<string, string>
             {
                 { "primaryTokenLifeTime", Config.AMLPrimaryTokenValidity },
                 { "secondaryTokenLifeTime", Config.AMLSecondaryTokenValidity },
@@ -465,8 +465,6 @@ namespace AuthmanLite
                 { "platform", Config.Platform },
                 { "saveTokens", Config.StoreAuthenticationTokens.ToString() },
             };
-
-            return amlInitData;
         }
 
         public void Dispose()

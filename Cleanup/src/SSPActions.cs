@@ -465,8 +465,7 @@ namespace Cleanup
             IEnumerable<IShortcut> atDesktopFolder = Dazzle.Install.Env.Shortcuts.GetShortcuts(desktopFolder, SearchOption.AllDirectories);
 
             // Lazy concatenation: shortcuts are listed only as the caller enumerates them.
-            IEnumerable<IShortcut> result = atStartMenu.Concat(appearTaskbar).Concat(atDesktopFolder);
-            return result;
+            return atStartMenu.Concat(appearTaskbar).Concat(atDesktopFolder);
         }
 
         // for store we only remove the backup-* files.

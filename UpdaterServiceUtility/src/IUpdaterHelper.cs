@@ -6,9 +6,6 @@ namespace UpdaterServiceUtility
     {
         void WriteUILog(string log);
 
-        /// <summary>
-        /// IntPtr here and nint in the implementation name the same type.
-        /// </summary>
         UpdaterServiceUtility.Models.AUTOUPDATE_STATE GetAutoUpdateState(IntPtr policyinfo);
 
         uint SetUpdaterCheckTimeAsCurrentTime();

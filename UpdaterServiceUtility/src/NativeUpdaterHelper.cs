@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 using UpdaterServiceUtility.Models;
 
@@ -14,7 +15,7 @@ namespace UpdaterServiceUtility
         public static extern void WriteUILog(string log);
 
         [DllImport(HelperDll, EntryPoint = "GetAutoUpdateState")]
-        public static extern AUTOUPDATE_STATE GetAutoUpdateState(nint policyinfo);
+        public static extern AUTOUPDATE_STATE GetAutoUpdateState(IntPtr policyinfo);
 
         [DllImport(HelperDll, EntryPoint = "SetUpdaterCheckTimeAsCurrentTime")]
         public static extern uint SetUpdaterCheckTimeAsCurrentTime();

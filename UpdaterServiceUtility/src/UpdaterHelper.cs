@@ -21,7 +21,7 @@ namespace UpdaterServiceUtility
         /// This function is used to Get Auto Update State.
         /// </summary>
         /// <returns></returns>
-        public UpdaterServiceUtility.Models.AUTOUPDATE_STATE GetAutoUpdateState(nint policyinfo)
+        public UpdaterServiceUtility.Models.AUTOUPDATE_STATE GetAutoUpdateState(System.IntPtr policyinfo)
         {
             return NativeUpdaterHelper.GetAutoUpdateState(policyinfo);
         }

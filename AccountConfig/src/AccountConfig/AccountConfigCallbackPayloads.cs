@@ -56,8 +56,8 @@ namespace AccountConfig {
 	}
 
 	/// <summary>
-	/// These codes travel inside failure payloads; the test wrapper passes 102 and 105 as literals,
-	/// so renumbering CLOUD_FLOW_ERROR or CUSTOM_PORTAL_FLOW_ERROR breaks those expectations.
+	/// These codes travel inside failure payloads, so renumbering one changes what the page
+	/// receives.
 	/// </summary>
 	public sealed class FailureCodes {
 		public const int CLOUD_FLOW_ERROR = 102;

@@ -155,7 +155,7 @@ namespace AccountConfig
             }
         }
 
-        public static nint WpfWindowHandle { get; private set; }
+        public static IntPtr WpfWindowHandle { get; private set; }
 
         public AccountConfigController(IHostIndexControls wpfRoot, ICtxWebBrowser mainView, ICallsToJavascript mainView_comms)
         {
@@ -359,7 +359,7 @@ namespace AccountConfig
                catch (Exception e)
                {
                    Tracer.AccountConfig.Error("Exception occured in GetAccounts: " + e.ToString() + " ");
-                   SentryCrashReporting.AddBreadCrumb("Exception occured in GetAccounts " + e.Message.ToString());
+                   SentryCrashReporting.AddBreadCrumb("Exception occured in GetAccounts " + e.Message);
                    // taskCompletionSources is set only in SetTestPremise, so outside tests these
                    // lines do nothing. The indexer throws if the key is missing.
                    taskCompletionSources?[AccountConfigController.TaskCompletionSourceKeys.GETACCOUNTS]?.TrySetException(e);
@@ -412,7 +412,7 @@ namespace AccountConfig
                 catch (Exception ex)
                 {
                     Tracer.AccountConfig.Error("Exception occured in StartCloudStoreFlow: " + ex.ToString() + " ");
-                    SentryCrashReporting.AddBreadCrumb("Exception occured in StartCloudStoreFlow " + ex.Message.ToString());
+                    SentryCrashReporting.AddBreadCrumb("Exception occured in StartCloudStoreFlow " + ex.Message);
                     taskCompletionSources?[AccountConfigController.TaskCompletionSourceKeys.CLOUDFLOW]?.TrySetException(ex);
                 }
             });
@@ -462,14 +462,14 @@ namespace AccountConfig
                         // The requested config type is OR-ed into the flags beside the fixed 8192
                         // bit, so the type occupies the low bits; the window handle is narrowed to
                         // 32 bits with ToInt32 before it is passed to Receiver.
-                        Receiver.ConfigureCR(url, 8192 | (int)configType, ((IntPtr)WpfWindowHandle).ToInt32(), id);
+                        Receiver.ConfigureCR(url, 8192 | (int)configType, WpfWindowHandle.ToInt32(), id);
                         taskCompletionSources?[AccountConfigController.TaskCompletionSourceKeys.LEGACYFLOW]?.TrySetResult("StartLegacyFlow");
                     } 
                 }
                 catch (Exception ex)
                 {
                     Tracer.AccountConfig.Error("Exception occured in StartLegacyStoreFlow: " + ex.ToString() + " ");
-                    SentryCrashReporting.AddBreadCrumb("Exception occured in StartLegacyStoreFlow " + ex.Message.ToString());
+                    SentryCrashReporting.AddBreadCrumb("Exception occured in StartLegacyStoreFlow " + ex.Message);
                     taskCompletionSources?[AccountConfigController.TaskCompletionSourceKeys.LEGACYFLOW]?.TrySetException(ex);
                 }
             });
@@ -498,7 +498,7 @@ namespace AccountConfig
                 catch (Exception ex)
                 {
                     Tracer.AccountConfig.Error("Exception occured in StartCustomPortalFlow: " + ex.ToString() + " ");
-                    SentryCrashReporting.AddBreadCrumb("Exception occured in StartCustomPortalFlow " + ex.Message.ToString());
+                    SentryCrashReporting.AddBreadCrumb("Exception occured in StartCustomPortalFlow " + ex.Message);
                     taskCompletionSources?[AccountConfigController.TaskCompletionSourceKeys.CUSTOMPORTAL]?.TrySetException(ex);
                 }
             });
@@ -546,7 +546,7 @@ namespace AccountConfig
                         Tracer.AccountConfig.Trace("Common Name of Certificate is : {0}", certCommonName);
                         // The stored common name is sent with the warning and then cleared, so it
                         // reaches only one response.
-                        payload = AccountConfigCallbackResponse.GenerateFailureCallbackPayload(errorStatus, "AppReceiver returned error " + ((ErrorStatus)errorStatus).ToString(), certCommonName); ;                    
+                        payload = AccountConfigCallbackResponse.GenerateFailureCallbackPayload(errorStatus, "AppReceiver returned error " + ((ErrorStatus)errorStatus).ToString(), certCommonName);
                         certCommonName = string.Empty; //AL-1338- Setting common name empty after it has been passed to onLegacyStoreComplete
                     }
                     else
@@ -563,7 +563,7 @@ namespace AccountConfig
                 catch (Exception ex)
                 {
                     Tracer.AccountConfig.Error("Exception occured in HandleConfigCRResponse: " + ex.ToString() + " ");
-                    SentryCrashReporting.AddBreadCrumb("Exception occured in HandleConfigCRResponse " + ex.Message.ToString());
+                    SentryCrashReporting.AddBreadCrumb("Exception occured in HandleConfigCRResponse " + ex.Message);
                     taskCompletionSources?[AccountConfigController.TaskCompletionSourceKeys.LEGACYFLOW]?.TrySetException(ex);
                 }
             });
@@ -604,7 +604,7 @@ namespace AccountConfig
                 catch (Exception ex)
                 {
                     Tracer.AccountConfig.Error("Exception occured in AddSelectedAccount: " + ex.ToString() + " ");
-                    SentryCrashReporting.AddBreadCrumb("Exception occured in AddSelectedAccount " + ex.Message.ToString());
+                    SentryCrashReporting.AddBreadCrumb("Exception occured in AddSelectedAccount " + ex.Message);
                     taskCompletionSources?[AccountConfigController.TaskCompletionSourceKeys.LEGACYFLOW]?.TrySetException(ex);
                 }
             });
@@ -621,7 +621,7 @@ namespace AccountConfig
             if (accountInfo.GetDiscoveredAccountList().Count == 0)
             {
                 Tracer.AccountConfig.Trace("PickAndAddAccountFromAccountsList::DiscoveredList was empty, no account found");
-                payload = AccountConfigCallbackResponse.GenerateFailureCallbackPayload(104, "No account found which can be trusted", "");
+                payload = AccountConfigCallbackResponse.GenerateFailureCallbackPayload(FailureCodes.NO_TRUSTABLE_ACCOUNT, "No account found which can be trusted", "");
             }
             else if (!string.IsNullOrWhiteSpace(this.SelectedAccount))
             {
@@ -649,7 +649,7 @@ namespace AccountConfig
             AccountConfigCallbackResponse callbackResponse = ((AddNewCloudProviderEventArgs)e).CallbackResponse;
 
             // The view switches only on success; the result still goes to the page either way.
-            if (callbackResponse.status == (int)ErrorStatus.SUCCESS)
+            if (callbackResponse.status == ResponseStatusEnum.Success)
             {                
                 this.hostIndexControl.CurrentView = View.WebUI;
             }
@@ -665,7 +665,7 @@ namespace AccountConfig
             string id = ((AddNewCustomPortalProviderEventArgs)e).Id;
             AccountConfigCallbackResponse callbackResponse = ((AddNewCustomPortalProviderEventArgs)e).CallbackResponse;
 
-            if (callbackResponse.status == (int)ErrorStatus.SUCCESS)
+            if (callbackResponse.status == ResponseStatusEnum.Success)
             {
                 this.hostIndexControl.CurrentView = View.CustomPortal;
             }
@@ -735,7 +735,7 @@ namespace AccountConfig
                 {
                 var errorPayload = new Dictionary<string, object> 
                 { 
-                    { "errorCode", 106 },
+                    { "errorCode", FailureCodes.REFRESH_FLOW_ERROR },
                     { "errorDescription", ACCOUNTCONFIG_REQUEST_ABORTED }
                 };
 
@@ -936,9 +936,7 @@ namespace AccountConfig
             // The type is compared ignoring case; a null type throws here.
             var isUrlScheme = type.Equals("url", StringComparison.OrdinalIgnoreCase);
             Tracer.AccountConfig.Trace("ValidateConfigSettings " + type + " : " + address);
-            var result = ConfigUtils.FetchAppConfigSettings(address, urls, isUrlScheme);
-           
-            return result;
+            return ConfigUtils.FetchAppConfigSettings(address, urls, isUrlScheme);
         }
 
         public static void OnMainWindowLoaded(object sender, EventArgs args)

@@ -47,8 +47,8 @@ namespace AccountConfig {
 		/// </summary>
 		private static IAccountConfigController parentInstance;
 		/// <summary>
-		/// Read by the add-account handlers to choose between a failure response (codes 102 and
-		/// 105) and a success response.
+		/// Read by the add-account handlers to choose between a failure response (CLOUD_FLOW_ERROR
+		/// or CUSTOM_PORTAL_FLOW_ERROR) and a success response.
 		/// </summary>
 		public static bool FailureTestCase = false;
 		public static bool getAllProvidersCalled = false;
@@ -101,7 +101,7 @@ namespace AccountConfig {
 			addNewCloudProviderCalled = true;
 			argsToAddCloudProvider = (AddNewCloudProviderEventArgs)e;
 			if (FailureTestCase) {
-				argsToAddCloudProvider.CallbackResponse = AccountConfigCallbackResponse.GenerateFailureCallbackPayload(102, "Exception while Adding Cloud Account : exception", "");
+				argsToAddCloudProvider.CallbackResponse = AccountConfigCallbackResponse.GenerateFailureCallbackPayload(FailureCodes.CLOUD_FLOW_ERROR, "Exception while Adding Cloud Account : exception", "");
 			} else {
 				argsToAddCloudProvider.CallbackResponse = AccountConfigCallbackResponse.GenerateSuccessCallbackPayload();
 			}
@@ -117,7 +117,7 @@ namespace AccountConfig {
 			addNewCustomPortalProviderCalled = true;
 			argsToAddCustomPortalProvider = (AddNewCustomPortalProviderEventArgs)e;
 			if (FailureTestCase) {
-				argsToAddCustomPortalProvider.CallbackResponse = AccountConfigCallbackResponse.GenerateFailureCallbackPayload(105, "Exception while adding Custom Portal: exception", "");
+				argsToAddCustomPortalProvider.CallbackResponse = AccountConfigCallbackResponse.GenerateFailureCallbackPayload(FailureCodes.CUSTOM_PORTAL_FLOW_ERROR, "Exception while adding Custom Portal: exception", "");
 			} else {
 				argsToAddCustomPortalProvider.CallbackResponse = AccountConfigCallbackResponse.GenerateSuccessCallbackPayload();
 			}
@@ -302,7 +302,7 @@ namespace AccountConfig {
 				&& taskCompletionSources[AccountConfigController.TaskCompletionSourceKeys.LEGACYFLOW].Task.Result == "LegacyFlowComplete") {
 				// Records whether the controller ended with an empty certificate common name; the
 				// flag is only written on the "LegacyFlowComplete" path.
-				AccountConfigControllerTestWrapper.isEmptyCertificateCommonName = AccountConfigController.certCommonName == string.Empty ? true : false;
+				AccountConfigControllerTestWrapper.isEmptyCertificateCommonName = AccountConfigController.certCommonName == string.Empty;
 				return;
 			} else if (successCaseTaskCompleted
 				&& taskCompletionSources[AccountConfigController.TaskCompletionSourceKeys.LEGACYFLOW].Task.Result == "requestIdMissing") {

@@ -210,8 +210,7 @@ namespace AccountMigration {
 			// The handler is attached before the request is sent, so a completion raised straight
 			// away is not lost. It removes itself on the completion of this request.
 			onAddAccountWithoutUiComplete += AddAccountWithoutUiComplete;
-			string response = controller.AddAccountWithoutUI(newWSUrl);
-			addAccountRequestId = response;
+			addAccountRequestId = controller.AddAccountWithoutUI(newWSUrl);
 
 			// Marked in progress before the result arrives. AddAccountWithoutUiComplete puts it
 			// back to None (not started) if the add fails.

@@ -76,8 +76,7 @@ namespace UpdaterServiceUtility.ProcessLaunch
                     AnyUpdateFailed = anyUpdateFailed
                 };
                 var serializedData = JsonConvert.SerializeObject(notificationData);
-                var encodedString = Convert.ToBase64String(Encoding.UTF8.GetBytes(serializedData));
-                return encodedString;
+                return Convert.ToBase64String(Encoding.UTF8.GetBytes(serializedData));
             }
             catch (Exception)
             {

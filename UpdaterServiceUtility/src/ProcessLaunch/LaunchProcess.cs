@@ -64,9 +64,8 @@ namespace UpdaterServiceUtility.ProcessLaunch
 
                 if (outcome)
                 {
-                    // uint.MaxValue is INFINITE: the call returns only after the launched program
-                    // ends.
-                    WaitForSingleObject(procInfo.hProcess, uint.MaxValue);
+                    // The wait is infinite: the call returns only after the launched program ends.
+                    WaitForSingleObject(procInfo.hProcess, Constants.InfiniteTimeout);
                 }
 
                 return outcome;
